@@ -104,8 +104,8 @@ public class Avalanche : Entity
         // by fade so the whole wall dims together.
         for (float pos = from; pos < to; pos++)
         {
-            float procent = (pos - from) / (to - from);
-            Color color = Color.Lerp(colorFrom, colorTo, left ? Ease.SineIn(procent) : Ease.SineOut(procent)) * fade;
+            float progress = (pos - from) / (to - from);
+            Color color = Color.Lerp(colorFrom, colorTo, left ? Ease.SineIn(progress) : Ease.SineOut(progress)) * fade;
             Draw.Line(pos, top, pos, bottom, color);
         }
     }
@@ -133,24 +133,24 @@ public class Avalanche : Entity
                 // transparent.
                 for (int i = 0; i < 8; i++)
                 {
-                    float f = level.Camera.Top + (float)(i * 23);
-                    float num = level.Camera.Top + (float)((i + 1) * 23);
-                    float num2 = base.Left - 8f - (float)(i * 2);
-                    float num3 = base.Left + 32f - (float)(i * 2);
-                    DrawFade(num3, base.Right, color, color, f, num);
-                    DrawFade(num2, num3, color * 0f, color, f, num);
+                    float top = level.Camera.Top + i * 23;
+                    float bottom = level.Camera.Top + (i + 1) * 23;
+                    float fadeStart = base.Left - 8f - i * 2;
+                    float solidStart = base.Left + 32f - i * 2;
+                    DrawFade(solidStart, base.Right, color, color, top, bottom);
+                    DrawFade(fadeStart, solidStart, color * 0f, color, top, bottom);
                 }
             }
             else
             {
                 for (int j = 0; j < 8; j++)
                 {
-                    float f2 = level.Camera.Top + (float)(j * 23);
-                    float num4 = level.Camera.Top + (float)((j + 1) * 23);
-                    float num5 = base.Right + 8f + (float)(j * 2);
-                    float num6 = base.Right - 32f + (float)(j * 2);
-                    DrawFade(base.Left, num6, color, color, f2, num4);
-                    DrawFade(num6, num5, color, color * 0f, f2, num4);
+                    float top = level.Camera.Top + j * 23;
+                    float bottom = level.Camera.Top + (j + 1) * 23;
+                    float fadeEnd = base.Right + 8f + j * 2;
+                    float solidEnd = base.Right - 32f + j * 2;
+                    DrawFade(base.Left, solidEnd, color, color, top, bottom);
+                    DrawFade(solidEnd, fadeEnd, color, color * 0f, top, bottom);
                 }
             }
         }
@@ -178,21 +178,21 @@ public class Avalanche : Entity
             deleting = true;
             Add(new Coroutine(deleteAvalanche()));
         }
-        foreach (FallingBlock item in base.Scene.Tracker.GetEntities<FallingBlock>())
+        foreach (FallingBlock block in base.Scene.Tracker.GetEntities<FallingBlock>())
         {
-            if (CollideCheck(item))
+            if (CollideCheck(block))
             {
                 // Any falling block the wall touches is set off, whether or not the player has
                 // touched it.
-                item.Triggered = true;
+                block.Triggered = true;
             }
         }
         if (!moving)
         {
-            Player entity = base.Scene.Tracker.GetEntity<Player>();
+            Player player = base.Scene.Tracker.GetEntity<Player>();
             // The wall waits until the player first moves, so it never advances while the player
             // stands still after entering.
-            if (entity != null && entity.Speed != Vector2.Zero)
+            if (player != null && player.Speed != Vector2.Zero)
             {
                 moving = true;
                 sfx1.Play("event:/game/06_reflection/badeline_pull_rumble_loop");
@@ -212,16 +212,16 @@ public class Avalanche : Entity
                 for (int i = 0; i < 3; i++)
                 {
                     float y = Calc.NextFloat(Calc.Random, base.Height);
-                    float num = Calc.NextFloat(Calc.Random, 32f);
+                    float spread = Calc.NextFloat(Calc.Random, 32f);
                     // Particles start up to 24 pixels inside or 8 pixels ahead of the leading
                     // edge, at a random height within the box.
-                    level.ParticlesFG.Emit(P_Avalanche1, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - num), y), new Vector2(0f, 64 * (left ? (-1) : 1)));
+                    level.ParticlesFG.Emit(P_Avalanche1, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - spread), y), new Vector2(0f, 64 * (left ? (-1) : 1)));
                 }
                 for (int j = 0; j < 3; j++)
                 {
                     float y2 = Calc.NextFloat(Calc.Random, base.Height);
-                    float num2 = Calc.NextFloat(Calc.Random, 32f);
-                    level.ParticlesFG.Emit(P_Avalanche2, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - num2), y2), new Vector2(0f, 64 * (left ? (-1) : 1)));
+                    float spread2 = Calc.NextFloat(Calc.Random, 32f);
+                    level.ParticlesFG.Emit(P_Avalanche2, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - spread2), y2), new Vector2(0f, 64 * (left ? (-1) : 1)));
                 }
             }
         }

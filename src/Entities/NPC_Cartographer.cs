@@ -97,12 +97,12 @@ public class NPC_Cartographer : NPC
     {
         level.Session.SetFlag("cartographer_dialog_" + dialogId, true);
         level.ResetZoom();
-        Player entity = Scene.Tracker.GetEntity<Player>();
-        if (entity != null)
+        Player player = Scene.Tracker.GetEntity<Player>();
+        if (player != null)
         {
-            entity.StateMachine.Locked = false;
+            player.StateMachine.Locked = false;
             // State 0 returns the player to ordinary control after the cutscene lock.
-            entity.StateMachine.State = 0;
+            player.StateMachine.State = 0;
         }
 
         dialogId++;
