@@ -213,7 +213,7 @@ public class Avalanche : Entity
                 {
                     float y = Calc.NextFloat(Calc.Random, base.Height);
                     float spread = Calc.NextFloat(Calc.Random, 32f);
-                    // Particles start up to 24 pixels inside or 8 pixels ahead of the leading
+                    // Particles start up to 24 pixels ahead of or 8 pixels inside the leading
                     // edge, at a random height within the box.
                     level.ParticlesFG.Emit(P_Avalanche1, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - spread), y), new Vector2(0f, 64 * (left ? (-1) : 1)));
                 }
