@@ -79,7 +79,7 @@ public class Avalanche : Entity
         base.Add(sfx2 = new SoundSource());
         base.Add(transitionListener = new TransitionListener());
         // Fade follows the room transition, from 1 down to 0 as the transition reaches 1.
-        transitionListener.OnOut = (Action<float>)Delegate.Combine(transitionListener.OnOut, new Action<float>(FadeOutOnTransition));
+        transitionListener.OnOut += FadeOutOnTransition;
     }
 
     public override void Added(Scene scene)
@@ -206,22 +206,22 @@ public class Avalanche : Entity
             delay -= Engine.DeltaTime;
             base.Y = level.Camera.Top;
             // Speed is applied per frame, not per second: speed 10 moves 3 pixels each frame.
-            base.X += 0.3f * speed * (float)(left ? 1 : (-1));
+            base.X += 0.3f * speed * (left ? 1 : -1);
             if (InView())
             {
                 for (int i = 0; i < 3; i++)
                 {
-                    float y = Calc.NextFloat(Calc.Random, base.Height);
-                    float spread = Calc.NextFloat(Calc.Random, 32f);
+                    float y = Calc.Random.NextFloat(base.Height);
+                    float spread = Calc.Random.NextFloat(32f);
                     // Particles start up to 24 pixels ahead of or 8 pixels inside the leading
                     // edge, at a random height within the box.
-                    level.ParticlesFG.Emit(P_Avalanche1, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - spread), y), new Vector2(0f, 64 * (left ? (-1) : 1)));
+                    level.ParticlesFG.Emit(P_Avalanche1, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : -1) * (24f - spread), y), new Vector2(0f, 64 * (left ? -1 : 1)));
                 }
                 for (int j = 0; j < 3; j++)
                 {
-                    float y2 = Calc.NextFloat(Calc.Random, base.Height);
-                    float spread2 = Calc.NextFloat(Calc.Random, 32f);
-                    level.ParticlesFG.Emit(P_Avalanche2, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : (-1)) * (24f - spread2), y2), new Vector2(0f, 64 * (left ? (-1) : 1)));
+                    float y2 = Calc.Random.NextFloat(base.Height);
+                    float spread2 = Calc.Random.NextFloat(32f);
+                    level.ParticlesFG.Emit(P_Avalanche2, 2, (left ? base.TopRight : base.TopLeft) + new Vector2((left ? 1 : -1) * (24f - spread2), y2), new Vector2(0f, 64 * (left ? -1 : 1)));
                 }
             }
         }
@@ -234,9 +234,9 @@ public class Avalanche : Entity
 
     private void OnObject(Entity entity)
     {
-        if (entity is FallingBlock)
+        if (entity is FallingBlock block)
         {
-            (entity as FallingBlock).Triggered = true;
+            block.Triggered = true;
         }
     }
 
@@ -249,19 +249,16 @@ public class Avalanche : Entity
             if (delay <= 0f)
             {
                 float from = base.X;
-                float to = base.X + 48 * (left ? (-1) : 1);
-                player.Speed.X = -200f * (left ? (-1) : 1);
+                float to = base.X + 48 * (left ? -1 : 1);
+                player.Speed.X = -200f * (left ? -1 : 1);
                 player.RefillDash();
-                Tween.Set(this, Tween.TweenMode.Oneshot, 0.4f, Ease.CubeOut, delegate (Tween t)
-                {
-                    base.X = MathHelper.Lerp(from, to, t.Eased);
-                });
+                Tween.Set(this, Tween.TweenMode.Oneshot, 0.4f, Ease.CubeOut, t => base.X = MathHelper.Lerp(from, to, t.Eased));
                 delay = 0.5f;
                 Audio.Play("event:/game/general/assist_screenbottom", player.Position);
             }
         }
         // Passing evenIfInvincible as false means an invincible player only gets the knockback
         // above.
-        player.Die((Vector2.UnitX * (left ? 1 : (-1))), evenIfInvincible: false, registerDeathInStats: true);
+        player.Die(Vector2.UnitX * (left ? 1 : -1), evenIfInvincible: false, registerDeathInStats: true);
     }
 }

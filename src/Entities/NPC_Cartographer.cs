@@ -27,7 +27,7 @@ public class NPC_Cartographer : NPC
         {
             // Talking stays possible while fewer than three dialogues are done; the third flag
             // removes the prompt on later loads.
-            Add(Talker = new TalkComponent(new Rectangle(0, 8, 60, 8), new Vector2(0f, 0f), OnTalk));
+            Add(Talker = new TalkComponent(new Rectangle(0, 8, 60, 8), Vector2.Zero, OnTalk));
         }
 
         // dialogId counts the leading run of set flags, so dialogues are shown in order 0, 1, 2.
